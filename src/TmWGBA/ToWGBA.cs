@@ -215,7 +215,11 @@ namespace TmWGBA
 
             }
 
-            myCmd.Parameters.Add(new SqlParameter("@parAcvTranBNo", parAcvTranBNo));
+            if (parAcvTranBNo != null)
+            {
+                myCmd.Parameters.Add(new SqlParameter("@parAcvTranBNo", parAcvTranBNo));
+            }
+
             try
             {
                 myTran.Commit();
