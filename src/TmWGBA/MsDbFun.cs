@@ -15,6 +15,8 @@ namespace ToolsFun
         public static DataTable GetDbTable(SqlCommand parCmd, ref SqlConnection parConn, ref SqlTransaction parTran)
         {
             DataTable myDT = new DataTable();
+            parCmd.Connection = parConn;
+            parCmd.Transaction = parTran;
             SqlDataAdapter myDA = new SqlDataAdapter(parCmd);
             myDA.Fill(myDT);
             return myDT;

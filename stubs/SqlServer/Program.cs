@@ -164,15 +164,14 @@ static void RunQuery(NpgsqlConnection parPg, byte parType, BinaryReader parIn, B
     WriteDone(parOut, 0x10, myRows);
 }
 
-// An INTN or else NVARCHAR parameter value; nvarchar(max) comes in chunks, ended by an empty one
+// An INTN int or else NVARCHAR parameter value; nvarchar(max) comes in chunks, ended by an empty one
 static object ReadValue(BinaryReader parIn)
 {
     byte myType = parIn.ReadByte();
     if (myType == 0x26)
     {
-        parIn.ReadByte();
-        int myLen = parIn.ReadByte();
-        return myLen == 0 ? DBNull.Value : myLen == 8 ? parIn.ReadInt64() : parIn.ReadInt32();
+        parIn.ReadBytes(2);
+        return parIn.ReadInt32();
     }
     int myMax = parIn.ReadUInt16();
     parIn.ReadBytes(5);

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Data.SqlClient;
 using System.Globalization;
 using System.Text.RegularExpressions;
 using TmWGBA;
@@ -41,6 +42,10 @@ namespace TmWGBA.Tests
 
             Assert.Equal(0, ToWGBA.GetWGBATmpTableDT("99999999999", 115).Rows.Count);
             Assert.Equal(2, ToWGBA.GetWGBATmpTableDT(null, 115).Rows.Count);
+
+            SqlConnection myConn = ToolsFun.MsDbFun.NewConn();
+            SqlTransaction myTran = null;
+            Assert.Single(ToolsFun.MsDbFun.GetDbTable(new SqlCommand("SELECT 1"), ref myConn, ref myTran).Rows);
         }
     }
 }
