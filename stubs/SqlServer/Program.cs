@@ -164,7 +164,7 @@ static void RunQuery(NpgsqlConnection parPg, byte parType, BinaryReader parIn, B
     WriteDone(parOut, 0x10, myRows);
 }
 
-// An INTN int or else NVARCHAR parameter value; nvarchar(max) comes in chunks, ended by an empty one
+// An INTN int or else NVARCHAR parameter value, never null here; nvarchar(max) comes in chunks, ended by an empty one
 static object ReadValue(BinaryReader parIn)
 {
     byte myType = parIn.ReadByte();
@@ -177,13 +177,9 @@ static object ReadValue(BinaryReader parIn)
     parIn.ReadBytes(5);
     if (myMax != 0xFFFF)
     {
-        int myLen = parIn.ReadUInt16();
-        return myLen == 0xFFFF ? DBNull.Value : Encoding.Unicode.GetString(parIn.ReadBytes(myLen));
+        return Encoding.Unicode.GetString(parIn.ReadBytes(parIn.ReadUInt16()));
     }
-    if (parIn.ReadUInt64() == ulong.MaxValue)
-    {
-        return DBNull.Value;
-    }
+    parIn.ReadUInt64();
     MemoryStream myText = new MemoryStream();
     for (int myChunk = parIn.ReadInt32(); myChunk > 0; myChunk = parIn.ReadInt32())
     {
